@@ -166,5 +166,15 @@ namespace ScannedDocumentsPostProcessor.Clustering
 
             return centroid;
         }
+
+        /// <summary>
+        /// One entry of the sorted pair list: the distance between items x and y.
+        /// </summary>
+        private class str
+        {
+            public double distance;
+            public int x;
+            public int y;
+        }
     }
 }

@@ -7,7 +7,8 @@ namespace ScannedDocumentsPostProcessor
     {
         /// <summary>
         /// Edge in pixels of the square into which every character is fitted before characters are
-        /// compared; larger characters are shrunk into it, smaller ones centred.
+        /// compared; larger characters are shrunk into it, smaller ones centred. 24 holds a 12 pt
+        /// character of a 150 dpi scan unshrunk.
         /// </summary>
         public const int ClusteringCompareSquareEdgeSize = 24;
 

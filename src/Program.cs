@@ -23,8 +23,13 @@ namespace ScannedDocumentsPostProcessor
                 Console.WriteLine("{0} {1}/{2}", phase, stepsCurrent, stepsTotal);
             for (int i = 1; i < args.Length; i++)
             {
-                using (Bitmap page = new Bitmap(args[i]))
+                // Mono's GDI+ locks no indexed image as 24 bpp and refuses a resolution of 0: hand on
+                // a 32-bit copy with the file's resolution, or 96 dpi where the file has none.
+                using (Bitmap file = new Bitmap(args[i]))
+                using (Bitmap page = new Bitmap(file))
                 {
+                    page.SetResolution(file.HorizontalResolution > 0 ? file.HorizontalResolution : 96,
+                        file.VerticalResolution > 0 ? file.VerticalResolution : 96);
                     processor.ProcessNextPage(page);
                 }
             }

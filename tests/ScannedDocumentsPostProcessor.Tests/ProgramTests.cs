@@ -1,4 +1,5 @@
 using System;
+using System.Drawing.Imaging;
 using System.IO;
 using Xunit;
 
@@ -10,8 +11,9 @@ namespace ScannedDocumentsPostProcessor.Tests
         public void ConvertsEachPageIntoOnePdfPageInTheOrderGiven()
         {
             string directory = TestPages.NewDirectory();
-            string shortPage = TestPages.Save(TestPages.Text(2, 1), directory, "short.png");
-            string longPage = TestPages.Save(TestPages.Text(6, 2), directory, "long.png");
+            // System.Drawing's own GIF (8 bpp indexed) and JPEG (no resolution) encoders, as scans come.
+            string shortPage = TestPages.Save(TestPages.Text(2, 1), directory, "short.gif", ImageFormat.Gif);
+            string longPage = TestPages.Save(TestPages.Text(6, 2), directory, "long.jpg", ImageFormat.Jpeg);
             string pdf = Path.Combine(directory, "out.pdf");
 
             Assert.Equal(0, Program.Main(new[] { pdf, shortPage, longPage }));

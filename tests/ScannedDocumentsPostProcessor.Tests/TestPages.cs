@@ -77,10 +77,10 @@ namespace ScannedDocumentsPostProcessor.Tests
             }
         }
 
-        public static string Save(Bitmap page, string directory, string name)
+        public static string Save(Bitmap page, string directory, string name, ImageFormat format)
         {
             string path = Path.Combine(directory, name);
-            page.Save(path, ImageFormat.Png);
+            page.Save(path, format);
             return path;
         }
 

@@ -153,15 +153,15 @@ namespace ScannedDocumentsPostProcessor.Utils
 
                         // Adjust coordinates based on size change
                         float fx1 = x1 * doc.PageSize.Width / ipc.GetPageWidth(currentPage);
-                        float fx2 = x2 * doc.PageSize.Width / ipc.GetPageWidth(currentPage);
+                        float fx2 = (x2 + 1) * doc.PageSize.Width / ipc.GetPageWidth(currentPage);
 
                         float fy1 = (ipc.GetPageHeight(currentPage) - y1) * doc.PageSize.Height / ipc.GetPageHeight(currentPage);
-                        float fy2 = (ipc.GetPageHeight(currentPage) - y2) * doc.PageSize.Height / ipc.GetPageHeight(currentPage);
+                        float fy2 = (ipc.GetPageHeight(currentPage) - (y2 + 1)) * doc.PageSize.Height / ipc.GetPageHeight(currentPage);
 
 
                         // The line is drawn as a filled axis-aligned rectangle spanning its two
-                        // corner points, so a thin strip gives the stroke thickness. Equal x or
-                        // equal y values yield a zero-area shape.
+                        // corner points, so a thin strip gives the stroke thickness. The corners
+                        // are inclusive, so the far edge lies one pixel beyond X1 and Y1.
                         cb.MoveTo(fx1, fy1);
                         cb.LineTo(fx2, fy1);
                         cb.LineTo(fx2, fy2);

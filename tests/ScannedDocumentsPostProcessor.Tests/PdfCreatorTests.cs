@@ -21,7 +21,7 @@ namespace ScannedDocumentsPostProcessor.Tests
             TestPages.DrawPicture(page);
             using (Graphics g = Graphics.FromImage(page))
             {
-                g.FillRectangle(Brushes.Black, 120, 120, 1000, 3);
+                g.FillRectangle(Brushes.Black, 120, 120, 1000, 1);
             }
             DocumentProcessor document = new DocumentProcessor(1);
             document._stateReporter = (phase, stepsTotal, stepsCurrent) => { };
@@ -55,9 +55,10 @@ namespace ScannedDocumentsPostProcessor.Tests
             Assert.Equal((TestPages.Height - drawn.Bottom) * scaleY, picture[1], 0);
             Assert.Equal(drawn.Width * scaleX, picture[2], 0);
 
+            // The rule's bar covers exactly its pixels: 1000 long and 1 high.
             Assert.Contains(written.FilledBars(1), bar =>
-                Math.Abs(bar[0] - 120 * scaleX) < 1 && Math.Abs(bar[2] - 1119 * scaleX) < 1
-                && Math.Abs(bar[1] - (TestPages.Height - 120) * scaleY) < 1 && Math.Abs(bar[3] - (TestPages.Height - 122) * scaleY) < 1);
+                Math.Abs(bar[0] - 120 * scaleX) < 0.1 && Math.Abs(bar[2] - bar[0] - 1000 * scaleX) < 0.1
+                && Math.Abs(bar[1] - (TestPages.Height - 120) * scaleY) < 0.1 && Math.Abs(bar[1] - bar[3] - scaleY) < 0.1);
         }
     }
 }

@@ -177,8 +177,11 @@ namespace ScannedDocumentsPostProcessor.Clustering
             // Vzít jmenovatel jako první
             //
 
+            // A page without characters gives an empty group, which splits into no groups.
+            if (clusters.Length == 0)
+                return new ClusterItem[0][];
+
             double prv = 0;
-            // An empty group would throw here, because clusters[0] is read without a length check.
             if (measure == EGroupingMeasure.Height)
                 prv = clusters[0].imageHeight;
             else if (measure == EGroupingMeasure.Width)

@@ -48,7 +48,7 @@ namespace ScannedDocumentsPostProcessor.Utils
                     // 2-parts of a singular page
                     {
                         // Dummy Paragraph to help with the actual creation of the page
-                        doc.Add(new Paragraph(""));
+                        doc.Add(new Paragraph(" "));
 
 
                         {

@@ -13,15 +13,18 @@ namespace ScannedDocumentsPostProcessor.Tests
             string directory = TestPages.NewDirectory();
             // System.Drawing's own GIF (8 bpp indexed) and JPEG (no resolution) encoders, as scans come.
             string shortPage = TestPages.Save(TestPages.Text(2, 1), directory, "short.gif", ImageFormat.Gif);
+            string blankPage = TestPages.Save(TestPages.Text(0, 3), directory, "blank.png", ImageFormat.Png);
             string longPage = TestPages.Save(TestPages.Text(6, 2), directory, "long.jpg", ImageFormat.Jpeg);
             string pdf = Path.Combine(directory, "out.pdf");
 
-            Assert.Equal(0, Program.Main(new[] { pdf, shortPage, longPage }));
+            Assert.Equal(0, Program.Main(new[] { pdf, shortPage, blankPage, longPage }));
 
             WrittenPdf written = new WrittenPdf(pdf);
-            Assert.Equal(2, written.PageCount);
-            // The page of six lines comes second, with three times the characters of the first.
-            Assert.True(written.Placements(1).Count * 2 < written.Placements(2).Count);
+            Assert.Equal(3, written.PageCount);
+            // The blank page stays, empty; the page of six lines comes last, with three times the
+            // characters of the first.
+            Assert.Empty(written.Placements(2));
+            Assert.True(written.Placements(1).Count * 2 < written.Placements(3).Count);
         }
 
         [Fact]

@@ -65,10 +65,11 @@ namespace ScannedDocumentsPostProcessor.Clustering
             {
                 currentX = node.Value.x;
                 currentY = node.Value.y;
-                // Merges only when currentX is the centroid of its cluster and the pair is no
-                // farther apart than currentY is from its own centroid.
+                // Merges only when currentX is the centroid of its cluster and currentY either is the
+                // centroid of its own, as every single item is, or is no farther from currentX than
+                // from its own centroid.
                 if (clusters[currentX] != clusters[currentY] && centroids[clusters[currentX]] == currentX
-                    && node.Value.distance <= distancesToCentroids[currentY])
+                    && (centroids[clusters[currentY]] == currentY || node.Value.distance <= distancesToCentroids[currentY]))
                 {
                     currentClusterU = clusters[currentX];
                     currentClusterV = clusters[currentY];
@@ -93,6 +94,7 @@ namespace ScannedDocumentsPostProcessor.Clustering
                     node = sortedList.First;
                     clusterCount--;
                     columnIndex = currentClusterV;
+                    continue;
                 }
                 node = node.Next;
                 columnIndex++;

@@ -46,8 +46,8 @@ namespace ScannedDocumentsPostProcessor.Preprocessing
             int adjY = (this.Height - box.Height);
             adjY /= 2;
             // přeložit
-            this.minX -= adjX;
-            this.minY -= adjY;
+            this.minX += adjX;
+            this.minY += adjY;
             // The box is resized to exactly the other box's extent after the shift, so Width and
             // Height become equal to those of the target box.
             this.maxX = this.minX + box.maxX - box.minX;

@@ -1,4 +1,5 @@
 using ScannedDocumentsPostProcessor.Clustering;
+using ScannedDocumentsPostProcessor.Preprocessing;
 using Xunit;
 
 namespace ScannedDocumentsPostProcessor.Tests
@@ -6,25 +7,38 @@ namespace ScannedDocumentsPostProcessor.Tests
     public class ClusteringTests
     {
         [Fact]
-        public void OnlyItemsAtNoDistanceFromTheCentroidJoinIt()
+        public void ItemsWithinTheMaximumDistanceJoinOneCluster()
         {
-            // Items 0, 1 and 2 are alike; 3 is near 0 but not alike; 4 is far from all.
+            // Items 0, 1 and 2 are alike but not equal; 3 is farther than the maximum from all.
+            double near = Settings.ClusteringMaxDistance / 4;
+            double far = Settings.ClusteringMaxDistance * 2;
             double[] distances =
             {
-                0, 0, 0, 5, 90,
-                0, 0, 0, 6, 90,
-                0, 0, 0, 6, 90,
-                5, 6, 6, 0, 90,
-                90, 90, 90, 90, 0,
+                0, near, 2 * near, far,
+                near, 0, 3 * near, far,
+                2 * near, 3 * near, 0, far,
+                far, far, far, 0,
             };
 
-            int[] centroids = ClusteringAlgorithm.Cluster(5, distances);
+            int[] centroids = ClusteringAlgorithm.Cluster(4, distances);
 
             Assert.Equal(centroids[0], centroids[1]);
             Assert.Equal(centroids[0], centroids[2]);
             Assert.InRange(centroids[0], 0, 2);
             Assert.Equal(3, centroids[3]);
-            Assert.Equal(4, centroids[4]);
+        }
+
+        [Fact]
+        public void AMembersBoxTakesTheRepresentativesSizeAboutItsOwnCentre()
+        {
+            ComponentBoundingBox wide = new ComponentBoundingBox { MinX = 10, MaxX = 19, MinY = 20, MaxY = 27 };
+            ComponentBoundingBox narrow = new ComponentBoundingBox { MinX = 50, MaxX = 55, MinY = 60, MaxY = 63 };
+
+            wide.AdjustTo(narrow);
+            narrow.AdjustTo(new ComponentBoundingBox { MinX = 0, MaxX = 9, MinY = 0, MaxY = 7 });
+
+            Assert.Equal(new[] { 12, 17, 22, 25 }, new[] { wide.MinX, wide.MaxX, wide.MinY, wide.MaxY });
+            Assert.Equal(new[] { 48, 57, 58, 65 }, new[] { narrow.MinX, narrow.MaxX, narrow.MinY, narrow.MaxY });
         }
     }
 }

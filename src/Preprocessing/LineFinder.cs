@@ -180,6 +180,10 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                     }
                 }
             }
+            // A run still open at the end of the last row is closed here.
+            if (empty && segmentLength > minLength) {
+                lineSegmentElementaries.Add(new LineSegmentElementar(x0, y0, x1, y1));
+            }
 
             // Runs are added row by row, so the array is sorted by Y0; the neighbour search
             // depends on that order.
@@ -323,6 +327,10 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                         }
                     }
                 }
+            }
+            // A run still open at the end of the last column is closed here.
+            if (empty && segmentLength > minLength) {
+                lineSegmentElementaries.Add(new LineSegmentElementar(x0, y0, x1, y1));
             }
 
             // Runs are added column by column, so the array is sorted by X0.

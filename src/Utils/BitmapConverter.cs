@@ -49,7 +49,7 @@ namespace ScannedDocumentsPostProcessor.Utils
             Byte[] bytes = new Byte[width * height * 3];
             // Locking as 24bpp converts any source format, so the loops below can assume 3 bytes
             // per pixel with B, G and R order.
-            BitmapData imageData = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadWrite, PixelFormat.Format24bppRgb);
+            BitmapData imageData = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
             byte[] bitmapBytes = new byte[Math.Abs(imageData.Stride) * image.Height];
             IntPtr data = imageData.Scan0;
             int stride = imageData.Stride;
@@ -74,8 +74,6 @@ namespace ScannedDocumentsPostProcessor.Utils
                     bytes[m + 0] = bitmapBytes[j + 2];
                 }
             }
-            // Skopíruje zpět data do bitmapy
-            Marshal.Copy(bitmapBytes, 0, data, bitmapBytes.Length);
 
             image.UnlockBits(imageData);
 

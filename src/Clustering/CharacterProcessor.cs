@@ -81,12 +81,14 @@ namespace ScannedDocumentsPostProcessor.Clustering
                     }
                 }
 
-                Bitmap bmp = BitmapConverter.ColByteArrayToBitmap(BitmapConverter.BoolArrayToColByteArray(_clusterData[i]), box.Width, box.Height);
+                Bitmap symbolBmp = BitmapConverter.ColByteArrayToBitmap(BitmapConverter.BoolArrayToColByteArray(_clusterData[i]), box.Width, box.Height);
                 // Every symbol is scaled into the same square so that the ClusterItem distance
                 // compares equal-sized prototypes.
-                bmp = BitmapHelper.ResizeImageToSquare(bmp, Settings.ClusteringCompareSquareEdgeSize);
+                Bitmap bmp = BitmapHelper.ResizeImageToSquare(symbolBmp, Settings.ClusteringCompareSquareEdgeSize);
+                symbolBmp.Dispose();
                 bool[] bmp2;
                 bmp2 = BitmapConverter.ColByteArrayToBoolArray(BitmapConverter.BitmapToColByteArray(bmp));
+                bmp.Dispose();
                 clusterItem = new ClusterItem(data, box.Width, box.Height, i, bmp2, Settings.ClusteringCompareSquareEdgeSize);
                 _clusters[i] = clusterItem;
             }
@@ -122,6 +124,7 @@ namespace ScannedDocumentsPostProcessor.Clustering
                 Bitmap bmp = BitmapHelper.ResizeImageToSquare(chClusters[i].GetImage(), Settings.ClusteringCompareSquareEdgeSize);
                 bool[] bmp2;
                 bmp2 = BitmapConverter.ColByteArrayToBoolArray(BitmapConverter.BitmapToColByteArray(bmp));
+                bmp.Dispose();
                 clusterItem = new ClusterItem(_clusterData[i], chClusters[i].GetImage().Width, chClusters[i].GetImage().Height, i, bmp2, Settings.ClusteringCompareSquareEdgeSize);
                 _clusters[i] = clusterItem;
             }

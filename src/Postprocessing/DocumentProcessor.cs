@@ -158,6 +158,11 @@ namespace ScannedDocumentsPostProcessor.Postprocessing
             {
                 clusterList.Add(characterClusters[i]);
             }
+            // The clustering drew a new bitmap for every cluster, so the old ones are released.
+            foreach (CharacterClusterModel oldCluster in _characterClustersList)
+            {
+                oldCluster.GetImage().Dispose();
+            }
             _characterClustersList = clusterList;
 
             // clusterPositions[i] describes old cluster i, and this relies on the boxes keeping

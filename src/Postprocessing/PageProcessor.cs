@@ -42,6 +42,7 @@ namespace ScannedDocumentsPostProcessor.Postprocessing
 
             CharacterProcessor characterProcessor = new CharacterProcessor();
             characterProcessor.Initialize(segmenter.GetCharacterBoundingBoxes(), segmenter.GetBitmapCharacterBoundingBoxLabels(), levelPage.Width);
+            levelPage.Dispose();
             characterProcessor.Cluster();
             Bitmap[] clusterImages = characterProcessor.GetClusterImages();
             ComponentBoundingBox[] characterBoxes = characterProcessor.GetCharacterBoundingBoxes();

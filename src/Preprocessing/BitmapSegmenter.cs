@@ -98,7 +98,9 @@ namespace ScannedDocumentsPostProcessor.Preprocessing
                     ImagePreprocessor preprocessor = new ImagePreprocessor(bitmap);
                     preprocessor.convertToGrayscale();
                     byte[] histogramArray = preprocessor.applyHistogramEqualisation();
+                    Bitmap cropped = bitmap;
                     bitmap = BitmapConverter.ByteArrayToBitmap(histogramArray, bitmap.Width, bitmap.Height);
+                    cropped.Dispose();
                 }
                 imageBitmapsNew[i] = bitmap;
             }

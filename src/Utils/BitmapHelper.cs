@@ -47,9 +47,10 @@ namespace ScannedDocumentsPostProcessor.Utils
             var bitmap = new Bitmap(section.Width, section.Height);
             bitmap.SetResolution(source.HorizontalResolution, source.VerticalResolution);
 
-            // The Graphics object is not disposed here, unlike in the other helpers.
-            Graphics g = Graphics.FromImage(bitmap);
-            g.DrawImage(source, 0, 0, section, GraphicsUnit.Pixel);
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                g.DrawImage(source, 0, 0, section, GraphicsUnit.Pixel);
+            }
             return bitmap;
         }
 

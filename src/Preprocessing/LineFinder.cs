@@ -135,12 +135,6 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
             int segmentLength = 0;
 
             for (int y = 0; y < height; y++) {
-                // A run still open at the end of the previous row is closed here, since the row
-                // ended without a gap.
-                if (empty && segmentLength > minLength) {
-                    lineSegmentElementaries.Add(new LineSegmentElementar(x0, y0, x1, y1));
-                }
-
                 empty = false;
                 counter = 0;
                 segmentLength = 0;
@@ -179,10 +173,11 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                         }
                     }
                 }
-            }
-            // A run still open at the end of the last row is closed here.
-            if (empty && segmentLength > minLength) {
-                lineSegmentElementaries.Add(new LineSegmentElementar(x0, y0, x1, y1));
+                // A run still open at the end of the row is closed here, since the row ended
+                // without a gap.
+                if (empty && segmentLength > minLength) {
+                    lineSegmentElementaries.Add(new LineSegmentElementar(x0, y0, x1, y1));
+                }
             }
 
             // Runs are added row by row, so the array is sorted by Y0; the neighbour search
@@ -292,10 +287,6 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
             int segmentLength = 0;
 
             for (int x = 0; x < width; x++) {
-                if (empty && segmentLength > minLength) {
-                    lineSegmentElementaries.Add(new LineSegmentElementar(x0, y0, x1, y1));
-                }
-
                 empty = false;
                 counter = 0;
                 segmentLength = 0;
@@ -327,10 +318,9 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                         }
                     }
                 }
-            }
-            // A run still open at the end of the last column is closed here.
-            if (empty && segmentLength > minLength) {
-                lineSegmentElementaries.Add(new LineSegmentElementar(x0, y0, x1, y1));
+                if (empty && segmentLength > minLength) {
+                    lineSegmentElementaries.Add(new LineSegmentElementar(x0, y0, x1, y1));
+                }
             }
 
             // Runs are added column by column, so the array is sorted by X0.

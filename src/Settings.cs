@@ -20,9 +20,11 @@ namespace ScannedDocumentsPostProcessor
 
         /// <summary>
         /// Pairs of characters farther apart than this distance (ClusterItem.Distance) are never
-        /// merged into one cluster.
+        /// merged into one cluster. ClusterItem.Distance weighs a mismatched pixel next to an edge
+        /// as 0, so the thin letters of 11 pt text scanned at 150 dpi lie close: at 3 an "o" and an
+        /// "e" already share a shape, and 2 is the largest value that keeps such letters apart.
         /// </summary>
-        public const double ClusteringMaxDistance = 16;
+        public const double ClusteringMaxDistance = 2;
 
         /// <summary>
         /// Height of the scanned page in inches, the height of A4 (297 mm); the PDF's pages are A4.

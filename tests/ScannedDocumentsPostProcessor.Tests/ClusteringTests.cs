@@ -1,5 +1,9 @@
 using ScannedDocumentsPostProcessor.Clustering;
+using ScannedDocumentsPostProcessor.Postprocessing;
 using ScannedDocumentsPostProcessor.Preprocessing;
+using System.Drawing;
+using System.Drawing.Text;
+using System.Linq;
 using Xunit;
 
 namespace ScannedDocumentsPostProcessor.Tests
@@ -26,6 +30,33 @@ namespace ScannedDocumentsPostProcessor.Tests
             Assert.Equal(centroids[0], centroids[2]);
             Assert.InRange(centroids[0], 0, 2);
             Assert.Equal(3, centroids[3]);
+        }
+
+        [Fact]
+        public void SmallLettersOfDifferentShapesStayInTwoClusters()
+        {
+            // Letters of 11 pt text scanned at 150 dpi, with strokes one pixel wide: an "o" and an
+            // "e" differ only next to each other's edges.
+            Bitmap page = new Bitmap(TestPages.Width, TestPages.Height);
+            page.SetResolution(TestPages.Dpi, TestPages.Dpi);
+            using (Graphics g = Graphics.FromImage(page))
+            using (Font font = new Font("DejaVu Serif", 11f))
+            {
+                g.Clear(Color.White);
+                g.TextRenderingHint = TextRenderingHint.SingleBitPerPixelGridFit;
+                g.DrawString("o o o o o o o o", font, Brushes.Black, 120, TestPages.FirstLineTop);
+                g.DrawString("e e e e e e e e", font, Brushes.Black, 120, TestPages.FirstLineTop + TestPages.LineSpacing);
+            }
+            PageProcessor processor = new PageProcessor();
+            processor._stateReporter = (phase, stepsTotal, stepsCurrent) => { };
+
+            processor.ProcessPage(page, Settings.DefaultDocumentHeight);
+
+            ILookup<bool, int> clustersByLine = processor.GetCharacterPositions()
+                .ToLookup(p => p.GetMaxY() < TestPages.FirstLineTop + TestPages.LineSpacing, p => p.GetClusterIndex());
+            Assert.Equal(8, clustersByLine[true].Count());
+            Assert.Equal(8, clustersByLine[false].Count());
+            Assert.Empty(clustersByLine[true].Intersect(clustersByLine[false]));
         }
 
         [Fact]

@@ -11,11 +11,11 @@ namespace ScannedDocumentsPostProcessor.Clustering
     {
         public static int[] Cluster(int dataLength, double[] clusterdistances)
         {
-            str[] sortedListContents = new str[clusterdistances.Length];
+            DistancePair[] sortedListContents = new DistancePair[clusterdistances.Length];
 
             for (int i = 0; i < clusterdistances.Length; i++)
             {
-                sortedListContents[i] = new str();
+                sortedListContents[i] = new DistancePair();
 
                 sortedListContents[i].distance = clusterdistances[i];
                 // Flat index i holds the distance between items i / dataLength and i % dataLength;
@@ -26,8 +26,8 @@ namespace ScannedDocumentsPostProcessor.Clustering
             }
             // Pairs are handled from the smallest distance up, and the walk stops once distances
             // pass Settings.ClusteringMaxDistance.
-            Array.Sort<str>(sortedListContents, (x, y) => x.distance.CompareTo(y.distance));
-            LinkedList<str> sortedList = new LinkedList<str>(sortedListContents);
+            Array.Sort<DistancePair>(sortedListContents, (x, y) => x.distance.CompareTo(y.distance));
+            LinkedList<DistancePair> sortedList = new LinkedList<DistancePair>(sortedListContents);
 
             double[] distancesToCentroids = new double[dataLength];
 
@@ -58,7 +58,7 @@ namespace ScannedDocumentsPostProcessor.Clustering
             // With singleton clusters every item is its own centroid at its self-distance.
             updateCentroids(dataLength, tmp, centroids, clusters, clusterdistances, distancesToCentroids);
 
-            LinkedListNode<str> node = sortedList.First;
+            LinkedListNode<DistancePair> node = sortedList.First;
 
             while (node != null && columnIndex < clusterCount && node.Value.distance <= Settings.ClusteringMaxDistance
                 && columnIndex < clusterdistances.Length)
@@ -172,7 +172,7 @@ namespace ScannedDocumentsPostProcessor.Clustering
         /// <summary>
         /// One entry of the sorted pair list: the distance between items x and y.
         /// </summary>
-        private class str
+        private class DistancePair
         {
             public double distance;
             public int x;

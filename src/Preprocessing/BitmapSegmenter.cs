@@ -45,8 +45,8 @@ namespace ScannedDocumentsPostProcessor.Preprocessing
             original.operationAnd(mask, image);
 
             ConnectedComponentsLabeling ccl = new ConnectedComponentsLabeling();
-            int[] lanbeledForImages = ccl.GetConnectedComponents(mask, width, height);
-            ComponentBoundingBox[] images = ccl.GetComponentBoundingBoxes(lanbeledForImages, width, height);
+            int[] labeledForImages = ccl.GetConnectedComponents(mask, width, height);
+            ComponentBoundingBox[] images = ccl.GetComponentBoundingBoxes(labeledForImages, width, height);
 
             // Merging overlapping boxes first lets several pieces of one picture be measured as a
             // whole before the size filter.

@@ -84,29 +84,29 @@ namespace ScannedDocumentsPostProcessor.Utils
         {
             Bitmap newImage = new Bitmap(newWidth, newWidth);
 
-            int widtho = 0;
-            int heigho = 0;
+            int drawnWidth = 0;
+            int drawnHeight = 0;
             // Images that already fit are centred without scaling; only larger ones are shrunk.
             if ((srcImage.Width <= newWidth) && (srcImage.Height <= newWidth))
             {
-                widtho = srcImage.Width;
-                heigho = srcImage.Height;
+                drawnWidth = srcImage.Width;
+                drawnHeight = srcImage.Height;
             }
             else if (srcImage.Width > srcImage.Height)
             {
-                widtho = newWidth;
+                drawnWidth = newWidth;
                 // Aspect ratio is kept; for example, 40x20 into 16 gives 16x8.
-                heigho = (int)(((double)widtho * srcImage.Height) / srcImage.Width);
+                drawnHeight = (int)(((double)drawnWidth * srcImage.Height) / srcImage.Width);
             }
             else if (srcImage.Width < srcImage.Height)
             {
-                heigho = newWidth;
-                widtho = (int)(((double)heigho * srcImage.Width) / srcImage.Height);
+                drawnHeight = newWidth;
+                drawnWidth = (int)(((double)drawnHeight * srcImage.Width) / srcImage.Height);
             }
             else
             {
-                heigho = newWidth;
-                widtho = newWidth;
+                drawnHeight = newWidth;
+                drawnWidth = newWidth;
             }
             using (Graphics gr = Graphics.FromImage(newImage))
             {
@@ -116,7 +116,7 @@ namespace ScannedDocumentsPostProcessor.Utils
                 gr.Clear(Color.White);
                 // The image is centred on a white background; integer halving can leave a
                 // one-pixel offset.
-                gr.DrawImage(srcImage, new Rectangle((newWidth / 2) - (widtho / 2), (newWidth / 2) - (heigho / 2), widtho, heigho));
+                gr.DrawImage(srcImage, new Rectangle((newWidth / 2) - (drawnWidth / 2), (newWidth / 2) - (drawnHeight / 2), drawnWidth, drawnHeight));
             }
             return newImage;
         }

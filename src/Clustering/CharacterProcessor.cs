@@ -86,10 +86,10 @@ namespace ScannedDocumentsPostProcessor.Clustering
                 // compares equal-sized prototypes.
                 Bitmap bmp = BitmapHelper.ResizeImageToSquare(symbolBmp, Settings.ClusteringCompareSquareEdgeSize);
                 symbolBmp.Dispose();
-                bool[] bmp2;
-                bmp2 = BitmapConverter.ColByteArrayToBoolArray(BitmapConverter.BitmapToColByteArray(bmp));
+                bool[] resizedImage;
+                resizedImage = BitmapConverter.ColByteArrayToBoolArray(BitmapConverter.BitmapToColByteArray(bmp));
                 bmp.Dispose();
-                clusterItem = new ClusterItem(data, box.Width, box.Height, i, bmp2, Settings.ClusteringCompareSquareEdgeSize);
+                clusterItem = new ClusterItem(data, box.Width, box.Height, i, resizedImage, Settings.ClusteringCompareSquareEdgeSize);
                 _clusters[i] = clusterItem;
             }
         }
@@ -122,10 +122,10 @@ namespace ScannedDocumentsPostProcessor.Clustering
                 for (int j = 0; j < bwDataInv.Length; j++) bwDataInv[j] = !bwDataInv[j];
                 _clusterData[i] = bwDataInv;
                 Bitmap bmp = BitmapHelper.ResizeImageToSquare(chClusters[i].GetImage(), Settings.ClusteringCompareSquareEdgeSize);
-                bool[] bmp2;
-                bmp2 = BitmapConverter.ColByteArrayToBoolArray(BitmapConverter.BitmapToColByteArray(bmp));
+                bool[] resizedImage;
+                resizedImage = BitmapConverter.ColByteArrayToBoolArray(BitmapConverter.BitmapToColByteArray(bmp));
                 bmp.Dispose();
-                clusterItem = new ClusterItem(_clusterData[i], chClusters[i].GetImage().Width, chClusters[i].GetImage().Height, i, bmp2, Settings.ClusteringCompareSquareEdgeSize);
+                clusterItem = new ClusterItem(_clusterData[i], chClusters[i].GetImage().Width, chClusters[i].GetImage().Height, i, resizedImage, Settings.ClusteringCompareSquareEdgeSize);
                 _clusters[i] = clusterItem;
             }
         }
@@ -139,11 +139,11 @@ namespace ScannedDocumentsPostProcessor.Clustering
         ClusterItem[][] GetClusterGroups(EGroupingMeasure measure, ClusterItem[][] clusterGroups)
         {
             List<ClusterItem[]> ls = new List<ClusterItem[]>();
-            ClusterItem[][] clusterItems2;
+            ClusterItem[][] subgroups;
             foreach (ClusterItem[] clusterItems in clusterGroups)
             {
-                clusterItems2 = GetClusterGroupsInside(measure, clusterItems);
-                foreach (ClusterItem[] clusterItem in clusterItems2)
+                subgroups = GetClusterGroupsInside(measure, clusterItems);
+                foreach (ClusterItem[] clusterItem in subgroups)
                 {
                     ls.Add(clusterItem);
                 }
@@ -172,7 +172,7 @@ namespace ScannedDocumentsPostProcessor.Clustering
             //
             // Vytvořit čitatele a jmenovatele
             //
-            double[] cr = new double[clusters.Length];
+            double[] ratios = new double[clusters.Length];
             // counter[h] holds the number of items in group h; there can be at most as many groups
             // as items.
             int[] counter = new int[clusters.Length];
@@ -184,13 +184,13 @@ namespace ScannedDocumentsPostProcessor.Clustering
             if (clusters.Length == 0)
                 return new ClusterItem[0][];
 
-            double prv = 0;
+            double denominator = 0;
             if (measure == EGroupingMeasure.Height)
-                prv = clusters[0].imageHeight;
+                denominator = clusters[0].imageHeight;
             else if (measure == EGroupingMeasure.Width)
-                prv = clusters[0].imageWidth;
+                denominator = clusters[0].imageWidth;
             else if (measure == EGroupingMeasure.SumOfBlackPixels)
-                prv = clusters[0].pixelCount;
+                denominator = clusters[0].pixelCount;
 
             int h = 0;
             //
@@ -202,24 +202,24 @@ namespace ScannedDocumentsPostProcessor.Clustering
                 // neighbour; a new group starts when the ratio exceeds the threshold. For example,
                 // with a threshold of 1.2, heights 10,11,12,13 split at 13 (ratio 1.3).
                 if (measure == EGroupingMeasure.Height)
-                    cr[h] = clusters[i].imageHeight / prv;
+                    ratios[h] = clusters[i].imageHeight / denominator;
                 else if (measure == EGroupingMeasure.Width)
-                    cr[h] = clusters[i].imageWidth / prv;
+                    ratios[h] = clusters[i].imageWidth / denominator;
                 else if (measure == EGroupingMeasure.SumOfBlackPixels)
-                    cr[h] = clusters[i].pixelCount / prv;
+                    ratios[h] = clusters[i].pixelCount / denominator;
 
                 //
                 // Jmenovatelem je zatím konstanta 
                 //
 
-                if (cr[h] > Settings.ThresholdForCharacterGroupingHeight)
+                if (ratios[h] > Settings.ThresholdForCharacterGroupingHeight)
                 {
                     if (measure == EGroupingMeasure.Height)
-                        prv = clusters[i].imageHeight;
+                        denominator = clusters[i].imageHeight;
                     else if (measure == EGroupingMeasure.Width)
-                        prv = clusters[i].imageWidth;
+                        denominator = clusters[i].imageWidth;
                     else if (measure == EGroupingMeasure.SumOfBlackPixels)
-                        prv = clusters[i].pixelCount;
+                        denominator = clusters[i].pixelCount;
                     
                     h++;
                 }
@@ -228,16 +228,16 @@ namespace ScannedDocumentsPostProcessor.Clustering
             // h was the index of the last group; it becomes the group count here.
             h++;
 
-            ClusterItem[][] rr2 = new ClusterItem[h][];
+            ClusterItem[][] groups = new ClusterItem[h][];
             int at = 0;
             for (int i = 0; i < h; i++)
             {
                 // Groups are consecutive runs of the sorted array.
-                rr2[i] = clusters.Skip(at).Take(counter[i]).ToArray();
+                groups[i] = clusters.Skip(at).Take(counter[i]).ToArray();
                 at += counter[i];
             }
 
-            return rr2;
+            return groups;
         }
 
         /// <summary>
@@ -248,13 +248,13 @@ namespace ScannedDocumentsPostProcessor.Clustering
 
             // Start with one group holding all items; each measure then splits every existing
             // group in turn.
-            ClusterItem[][] clusterItemses = new ClusterItem[1][];
-            clusterItemses[0] = _clusters;
+            ClusterItem[][] clusterGroups = new ClusterItem[1][];
+            clusterGroups[0] = _clusters;
 
             //
             // Rozdělit na výškové skupiny
             //
-            ClusterItem[][] grouped = GetClusterGroups(EGroupingMeasure.Height, clusterItemses);
+            ClusterItem[][] grouped = GetClusterGroups(EGroupingMeasure.Height, clusterGroups);
 
             //
             // Rozdělit na podskupiny podle počtu černých pixelů

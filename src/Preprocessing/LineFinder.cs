@@ -89,9 +89,9 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
         /// Returns a copy with every pixel inside each line segment's box cleared to background.
         /// </summary>
         public bool[] RemoveLineSegments(bool[] input, LineModel[] lineSegments) {
-            bool[] line = new bool[input.Length];
+            bool[] result = new bool[input.Length];
             for (int i = 0; i < input.Length; i++) {
-                line[i] = input[i];
+                result[i] = input[i];
             }
 
             foreach (LineModel segment in lineSegments) {
@@ -101,12 +101,12 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                 int y1 = segment.Y1;
                 for (int x = x0; x <= x1; x++) {
                     for (int y = y0; y <= y1; y++) {
-                        line[x + y * width] = true;
+                        result[x + y * width] = true;
                     }
                 }
             }
 
-            return line;
+            return result;
         }
 
         public LineModel[] GetLineSegments() {
@@ -130,12 +130,12 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
             int x1 = 0;
             int y0 = 0;
             int y1 = 0;
-            bool empty = false;
+            bool inRun = false;
             int counter = 0;
             int segmentLength = 0;
 
             for (int y = 0; y < height; y++) {
-                empty = false;
+                inRun = false;
                 counter = 0;
                 segmentLength = 0;
                 //start line traversing
@@ -147,11 +147,11 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                         }
                         // A single-pixel run never sets x1, y1, which keep the values of an
                         // earlier run.
-                        if (empty == false) {
+                        if (inRun == false) {
                             x0 = x;
                             y0 = y;
 
-                            empty = true;
+                            inRun = true;
                         } else {
                             x1 = x;
                             y1 = y;
@@ -159,8 +159,8 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                     } else {
                         counter++;
                         // Up to gap background pixels may interrupt a run; the next one closes it.
-                        if (empty && counter > gap) {
-                            empty = false;
+                        if (inRun && counter > gap) {
+                            inRun = false;
 
                             // segmentLength counts only foreground pixels, so gaps do not add to
                             // the length.
@@ -175,7 +175,7 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                 }
                 // A run still open at the end of the row is closed here, since the row ended
                 // without a gap.
-                if (empty && segmentLength > minLength) {
+                if (inRun && segmentLength > minLength) {
                     lineSegmentElementaries.Add(new LineSegmentElementar(x0, y0, x1, y1));
                 }
             }
@@ -282,12 +282,12 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
             int x1 = 0;
             int y0 = 0;
             int y1 = 0;
-            bool empty = false;
+            bool inRun = false;
             int counter = 0;
             int segmentLength = 0;
 
             for (int x = 0; x < width; x++) {
-                empty = false;
+                inRun = false;
                 counter = 0;
                 segmentLength = 0;
                 //start line traversing
@@ -297,19 +297,19 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                         if (counter > 0) {
                             counter = 0;
                         }
-                        if (empty == false) {
+                        if (inRun == false) {
                             x0 = x;
                             y0 = y;
 
-                            empty = true;
+                            inRun = true;
                         } else {
                             x1 = x;
                             y1 = y;
                         }
                     } else {
                         counter++;
-                        if (empty && counter > gap) {
-                            empty = false;
+                        if (inRun && counter > gap) {
+                            inRun = false;
 
                             if (segmentLength > minLength) {
                                 lineSegmentElementaries.Add(new LineSegmentElementar(x0, y0, x1, y1));
@@ -318,7 +318,7 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                         }
                     }
                 }
-                if (empty && segmentLength > minLength) {
+                if (inRun && segmentLength > minLength) {
                     lineSegmentElementaries.Add(new LineSegmentElementar(x0, y0, x1, y1));
                 }
             }
@@ -334,7 +334,7 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                 int tmpX = elements[i].X0;
                 int tmpY0 = elements[i].Y0;
                 int tmpY1 = elements[i].Y1;
-                //to top
+                //to the left
                 while (true) {
                     counterTmp--;
 
@@ -354,18 +354,18 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                     }
 
                     //are overlapping?
-                    int xNeigbourStart = elements[counterTmp].Y0;
-                    int xNeigbourEnd = elements[counterTmp].Y1;
-                    if (tmpY0 <= xNeigbourStart && xNeigbourStart <= tmpY1
-                        || tmpY0 <= xNeigbourEnd && xNeigbourEnd <= tmpY1
-                        || xNeigbourStart <= tmpY0 && tmpY0 <= xNeigbourEnd
-                        || xNeigbourStart <= tmpY1 && tmpY1 <= xNeigbourEnd) {
+                    int yNeigbourStart = elements[counterTmp].Y0;
+                    int yNeigbourEnd = elements[counterTmp].Y1;
+                    if (tmpY0 <= yNeigbourStart && yNeigbourStart <= tmpY1
+                        || tmpY0 <= yNeigbourEnd && yNeigbourEnd <= tmpY1
+                        || yNeigbourStart <= tmpY0 && tmpY0 <= yNeigbourEnd
+                        || yNeigbourStart <= tmpY1 && tmpY1 <= yNeigbourEnd) {
                         neighboursList.Add(elements[counterTmp]);
                     }
                 }
 
                 counterTmp = i;
-                //to bottom
+                //to the right
                 while (true) {
                     counterTmp++;
 
@@ -385,12 +385,12 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
                     }
 
                     //are overlapping?
-                    int xNeigbourStart = elements[counterTmp].Y0;
-                    int xNeigbourEnd = elements[counterTmp].Y1;
-                    if (tmpY0 <= xNeigbourStart && xNeigbourStart <= tmpY1
-                        || tmpY0 <= xNeigbourEnd && xNeigbourEnd <= tmpY1
-                        || xNeigbourStart <= tmpY0 && tmpY0 <= xNeigbourEnd
-                        || xNeigbourStart <= tmpY1 && tmpY1 <= xNeigbourEnd) {
+                    int yNeigbourStart = elements[counterTmp].Y0;
+                    int yNeigbourEnd = elements[counterTmp].Y1;
+                    if (tmpY0 <= yNeigbourStart && yNeigbourStart <= tmpY1
+                        || tmpY0 <= yNeigbourEnd && yNeigbourEnd <= tmpY1
+                        || yNeigbourStart <= tmpY0 && tmpY0 <= yNeigbourEnd
+                        || yNeigbourStart <= tmpY1 && tmpY1 <= yNeigbourEnd) {
                         neighboursList.Add(elements[counterTmp]);
                     }
                 }

@@ -15,10 +15,10 @@ namespace ScannedDocumentsPostProcessor.Utils
     class PdfCreator
     {
 
-        public static void CreatePDFFrom(DocumentProcessor ipc, String targetPath)
+        public static void CreatePDFFrom(DocumentProcessor processor, String targetPath)
         {
             // Preprocess: calculate the character cluster images
-            ipc.GetCharacterClusters();
+            processor.GetCharacterClusters();
 
             // Initialize PDF to write to
             using (FileStream fs = new FileStream(targetPath, FileMode.Create, FileAccess.Write, FileShare.None))
@@ -29,7 +29,7 @@ namespace ScannedDocumentsPostProcessor.Utils
 
                 // Each cluster image is built once and reused for every occurrence, so all
                 // positions of the same shape share one image object.
-                CharacterClusterModel[] clusters = ipc.GetCharacterClusters();
+                CharacterClusterModel[] clusters = processor.GetCharacterClusters();
                 Image[] ccImages = new Image[clusters.Length];
                 for (int i = 0; i < clusters.Length; i++)
                 {
@@ -40,7 +40,7 @@ namespace ScannedDocumentsPostProcessor.Utils
                 }
 
                 // Writing each page
-                for (int currentPage = 0; currentPage < ipc.GetPageCount(); currentPage++)
+                for (int currentPage = 0; currentPage < processor.GetPageCount(); currentPage++)
                 {
                     // Next page
                     doc.NewPage();
@@ -53,12 +53,12 @@ namespace ScannedDocumentsPostProcessor.Utils
 
                         {
                             // Part I - Images (scaled and positioned)
-                            ImageModel[] imageModels = ipc.GetImages(currentPage);
+                            ImageModel[] imageModels = processor.GetImages(currentPage);
                             Image[] images = new Image[imageModels.Length];
 
                             // Get the physical document height/width to scale to the PDF height/width
-                            int imageWidth = ipc.GetPageWidth(currentPage);
-                            int imageHeight = ipc.GetPageHeight(currentPage);
+                            int imageWidth = processor.GetPageWidth(currentPage);
+                            int imageHeight = processor.GetPageHeight(currentPage);
 
                             for (int i = 0; i < imageModels.Length; i++)
                             {
@@ -97,10 +97,10 @@ namespace ScannedDocumentsPostProcessor.Utils
 
 
                             // Just like before
-                            int pageWidth = ipc.GetPageWidth(currentPage);
-                            int pageHeight = ipc.GetPageHeight(currentPage);
+                            int pageWidth = processor.GetPageWidth(currentPage);
+                            int pageHeight = processor.GetPageHeight(currentPage);
 
-                            CharacterPositionModel[] positions = ipc.GetCharacterPositions(currentPage);
+                            CharacterPositionModel[] positions = processor.GetCharacterPositions(currentPage);
                             for (int i = 0; i < positions.Length; i++)
                             {
                                 int width = positions[i].GetWidth();
@@ -134,7 +134,7 @@ namespace ScannedDocumentsPostProcessor.Utils
                     // Part III - Draw lines over the page
 
 
-                    LineModel[] lines = ipc.GetLines(currentPage);
+                    LineModel[] lines = processor.GetLines(currentPage);
                     foreach (LineModel lm in lines)
                     {
 
@@ -152,11 +152,11 @@ namespace ScannedDocumentsPostProcessor.Utils
 
 
                         // Adjust coordinates based on size change
-                        float fx1 = x1 * doc.PageSize.Width / ipc.GetPageWidth(currentPage);
-                        float fx2 = (x2 + 1) * doc.PageSize.Width / ipc.GetPageWidth(currentPage);
+                        float fx1 = x1 * doc.PageSize.Width / processor.GetPageWidth(currentPage);
+                        float fx2 = (x2 + 1) * doc.PageSize.Width / processor.GetPageWidth(currentPage);
 
-                        float fy1 = (ipc.GetPageHeight(currentPage) - y1) * doc.PageSize.Height / ipc.GetPageHeight(currentPage);
-                        float fy2 = (ipc.GetPageHeight(currentPage) - (y2 + 1)) * doc.PageSize.Height / ipc.GetPageHeight(currentPage);
+                        float fy1 = (processor.GetPageHeight(currentPage) - y1) * doc.PageSize.Height / processor.GetPageHeight(currentPage);
+                        float fy2 = (processor.GetPageHeight(currentPage) - (y2 + 1)) * doc.PageSize.Height / processor.GetPageHeight(currentPage);
 
 
                         // The line is drawn as a filled axis-aligned rectangle spanning its two

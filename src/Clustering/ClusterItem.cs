@@ -73,7 +73,7 @@ namespace ScannedDocumentsPostProcessor.Clustering
             this.width = width;
             this.height = height;
             this.clusterCount = 1;
-            this.aspectRatio = ((double)width / (double)height);
+            this.aspectRatio = ((double)width / height);
             this.prototype = resizedImage;
             // The original size is overwritten: width and height now describe the resized square
             // prototype.
@@ -142,7 +142,7 @@ namespace ScannedDocumentsPostProcessor.Clustering
                 }
             }
             
-            return (double)sum;
+            return sum;
         }
         
         /// <summary>
@@ -263,8 +263,8 @@ namespace ScannedDocumentsPostProcessor.Clustering
                         // The starting value is capped at 255 so the byte does not overflow on
                         // large maps.
                         tmpMap[j + i * ww] = (byte)Math.Min(ww + hh, 255);
-                        if (i > 0) tmpMap[j + i * ww] = (byte)Math.Min(Math.Min((Int32)tmpMap[j + i * ww], tmpMap[j + (i - 1) * ww] + 1), 255);
-                        if (j > 0) tmpMap[j + i * ww] = (byte)Math.Min(Math.Min((Int32)tmpMap[j + i * ww], tmpMap[j - 1 + i * ww] + 1), 255);
+                        if (i > 0) tmpMap[j + i * ww] = (byte)Math.Min(Math.Min(tmpMap[j + i * ww], tmpMap[j + (i - 1) * ww] + 1), 255);
+                        if (j > 0) tmpMap[j + i * ww] = (byte)Math.Min(Math.Min(tmpMap[j + i * ww], tmpMap[j - 1 + i * ww] + 1), 255);
                     }
                 }
             }
@@ -274,8 +274,8 @@ namespace ScannedDocumentsPostProcessor.Clustering
             {
                 for (j = ww - 1; j >= 0; j--)
                 {
-                    if (i + 1 < hh) tmpMap[j + i * ww] = (byte)Math.Min(Math.Min((Int32)tmpMap[j + i * ww], tmpMap[j + (i + 1) * ww] + 1), 255);
-                    if (j + 1 < ww) tmpMap[j + i * ww] = (byte)Math.Min(Math.Min((Int32)tmpMap[j + i * ww], tmpMap[j + 1 + i * ww] + 1), 255);
+                    if (i + 1 < hh) tmpMap[j + i * ww] = (byte)Math.Min(Math.Min(tmpMap[j + i * ww], tmpMap[j + (i + 1) * ww] + 1), 255);
+                    if (j + 1 < ww) tmpMap[j + i * ww] = (byte)Math.Min(Math.Min(tmpMap[j + i * ww], tmpMap[j + 1 + i * ww] + 1), 255);
                 }
             }
 

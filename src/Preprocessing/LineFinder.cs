@@ -71,7 +71,7 @@ namespace ScannedDocumentsPostProcessor.Preprocessing {
             this.image = image;
             this.width = width;
             this.height = height;
-            double documentHeight = (double)height / (double)dpi;
+            double documentHeight = (double)height / dpi;
             // A quarter of a percent... of the pixel density: at 300 dpi the maximum line
             // thickness is round(7.5) = 8 pixels.
             maxThickness = (int)Math.Round(0.025 * height / documentHeight);

@@ -52,8 +52,7 @@ namespace ScannedDocumentsPostProcessor.Preprocessing
 
             // Rotating by the negated measured angle turns the page back toward level. The
             // original bitmap is passed in and a separate result is returned.
-            Bitmap copy = BitmapHelper.RotateImage(originalImage, -angle);
-            return copy;
+            return BitmapHelper.RotateImage(originalImage, -angle);
         }
     }
 }

@@ -153,9 +153,7 @@ namespace ScannedDocumentsPostProcessor.Utils
         /// <returns>Výsledná bitmapa</returns>
         public static Bitmap ByteArrayToBitmap(byte[] input, int width, int height)
         {
-            Bitmap bitmap = ColByteArrayToBitmap(ByteArrayToColByteArray(input), width, height);
-
-            return bitmap;
+            return ColByteArrayToBitmap(ByteArrayToColByteArray(input), width, height);
         }
 
         /// <summary>
@@ -257,7 +255,7 @@ namespace ScannedDocumentsPostProcessor.Utils
                 // The pixel is foreground when the mean of its three channels is 85 or less (the
                 // darkest third); for example, (90,80,80) averages 83 and is counted as
                 // foreground.
-                output[i] = ((input[i * 3] + input[i * 3 + 1] + input[i * 3 + 2]) / 3 > 85 ? 0 : 1) == 1;
+                output[i] = (input[i * 3] + input[i * 3 + 1] + input[i * 3 + 2]) / 3 <= 85;
             }
 
             return output;

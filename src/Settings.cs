@@ -21,8 +21,9 @@ namespace ScannedDocumentsPostProcessor
         /// <summary>
         /// Pairs of characters farther apart than this distance (ClusterItem.Distance) are never
         /// merged into one cluster. ClusterItem.Distance weighs a mismatched pixel next to an edge
-        /// as 0, so the thin letters of 11 pt text scanned at 150 dpi lie close: at 3 an "o" and an
-        /// "e" already share a shape, and 2 is the largest value that keeps such letters apart.
+        /// as 0, so the thin letters of 11 pt text scanned at 150 dpi lie close: from 2.5 (distances
+        /// come in halves) an "o" and an "e" share a shape, so 2 is the largest value that keeps such
+        /// letters apart.
         /// </summary>
         public const double ClusteringMaxDistance = 2;
 
